@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty behaviour with no fields or Unity callbacks.
+/// </summary>
+public class SpriteAnim : MonoBehaviour {
+}
