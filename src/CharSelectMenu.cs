@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Zones;
 using TMPro;
 
 public class CharSelectMenu : MonoBehaviour

@@ -3,8 +3,6 @@ using System.Timers;
 using UnityEngine;
 using UnityEngine.UI;
 
-using NaughtyAttributes;
-
 public class Global : MonoBehaviour {
 	public static NetworkManager Network;
 	public static MainMenuHandler MainMenu;

@@ -14,7 +14,7 @@ public class IngameInputHandler : MonoBehaviour
     /// Indexed [row, col]: row 0 is up, 1 is level, 2 is down; column 0 is left, 1 is centre, 2 is
     /// right. The centre cell is never sent because FixedUpdate returns when both are 1.
     /// </summary>
-    static readonly byte[,] move_dirs = { { 0, 1, 2 }, { 7, 0, 3 }, { 6, 5, 4 } };
+    static readonly byte[,] move_dirs = { { 8, 1, 2 }, { 7, 0, 3 }, { 6, 5, 4 } };
 
     InputAction move_action;
     InputAction click_map_action;

@@ -154,6 +154,8 @@ public class NetworkManager : MonoBehaviour
         //This is why there's a try-catch here, it'll throw an exception if the server boots
         try{
             byte[] input = new byte[0];
+            if(ns.EndRead(result) == 0)
+                throw new EndOfStreamException("The server closed the connection");
             int bytes = ((byte[])result.AsyncState)[0];
 
             if((bytes & 0x80) == 0x80)

@@ -57,6 +57,7 @@ public class Player : MonoBehaviour
         Global.Network?.AddCallback(NetworkManager.CommandsSC.ITEMY, HandleItemYCmd);
         Global.Network?.AddCallback(NetworkManager.CommandsSC.DELITEM, HandleDelItemCmd);
         Global.Network?.AddCallback(NetworkManager.CommandsSC.SPELL_LIST, handle_spelllist_cmd);
+        Global.Network?.AddCallback(NetworkManager.CommandsSC.PLAYER, handle_player_cmd);
         Global.Player = this;
     }
 
@@ -355,7 +356,6 @@ public class Player : MonoBehaviour
                 case stat_ids.SKILLEXP_MALEVEL:
                 case stat_ids.SKILLEXP_WILEVEL:
                 case stat_ids.SKILLEXP_AGLEVEL:
-                case stat_ids.SKILLEXP_END:
                     Debug.Log("SKILLEXP LEVEL" + sb.GetByte());
                     continue;
 
@@ -543,6 +543,12 @@ public class Player : MonoBehaviour
     private void handle_spelllist_cmd(byte[] data)
     {
         Global.IngameMenus.SpellList.UpdateKnownSpells(data);
+    }
+
+    // The reply to ADDME starts with the player's own tag
+    private void handle_player_cmd(byte[] data)
+    {
+        PlayerTag = new SockBuf(data).GetInt();
     }
 
 }

@@ -5,7 +5,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using JC = JsonConverter;
 using UnityEngine.Networking;
 
 public class MainMenuHandler : MonoBehaviour

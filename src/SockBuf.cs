@@ -12,7 +12,7 @@ public class SockBuf
     List<byte> buf;
     public int Size { get=>buf.Count; }
 
-    public SockBuf(NetworkManager.CommandsCS command, bool fixed_len)
+    public SockBuf(NetworkManager.CommandsCS command, bool fixed_len = true)
     {
         this.buf = new List<byte>();
         this.cmd = (byte)command;

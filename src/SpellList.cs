@@ -33,9 +33,8 @@ public class SpellList : MonoBehaviour
                 if (line == 6)
                 {
                     Spell spell = new Spell(line_buf);
-                    // Add throws on a duplicate spell name, so each name may appear once across
-                    // all loaded definitions.
-                    spells.Add(spell.Name, spell);
+                    // A name loaded again, as on the next connection, replaces the old spell.
+                    spells[spell.Name] = spell;
                     line = 0;
                 }
             }

@@ -91,20 +91,15 @@ public class SpriteLoader {
 				sprites_by_name[name].Name = name;
 				sprites_by_name[name].Id = i;
 				db_conn.Insert(sprites_by_name[name]);
-
-				// New names are added to sprites_by_id here and fall through to the Add below with
-				// the same key, which throws.
-				sprites_by_id.Add(i, sprites_by_name[name]);
 			}
 
 			SpriteData sprite_data = sprites_by_name[name];
 
-			// A changed checksum marks the sprite for a server fetch and skips id registration for
-			// this line.
+			// A new name or a changed checksum marks the sprite for loading: from the user's
+			// folder, the cache (if its checksum fits) or the facepack, else from the server.
 			if (sprite_data.Hash != crc) {
 				sprite_data.Status = SpriteData.SpriteStatus.NONE;
 				sprite_data.Hash = crc;
-				continue;
 			}
 
 			if (sprite_data.Status == SpriteData.SpriteStatus.NONE) {
@@ -150,7 +145,7 @@ public class SpriteLoader {
 	}
 
 	private static Sprite load_user_sprite(string name) {
-		return null;
+		return LoadFromFile(Path.Combine(Directories.UserGfx, name + ".png"));
 	}
 
 	private static bool load_cached_sprite(string name, string expected_crc, ref Sprite sprite) {
@@ -235,6 +230,7 @@ public class SpriteLoader {
 		string path = cache_path(sprites_by_id[id].Name);
 		if (path == null) return;
 
+		Directory.CreateDirectory(Directories.Cache);
 		File.WriteAllBytes(path, data);
 	}
 

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization.Formatters.Binary;
-using NaughtyAttributes;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -200,7 +200,7 @@ public class Viewport : MonoBehaviour
         byte width = 0, height = 0;
         byte x, y;
 
-        if(type != MapCache.UpdateType.NONE)
+        if(type != MapCache.UpdateType.SAME)
         {
             buf.GetString();
             buf.GetString();
