@@ -28,33 +28,39 @@ public static class Commands
     // Runs one command line; false for quit. Problems are printed, not thrown.
     public static bool Run(string line)
     {
-        string[] words = line.Trim().Split(' ', 2);
-        string rest = words.Length > 1 ? words[1].Trim() : "";
         try
         {
-            switch (words[0])
-            {
-                case "": case "#": break;
-                case "quit": return false;
-                case "wait": Frames(rest == "" ? 1 : int.Parse(rest)); break;
-                case "show": Console.Write(Show(rest)); break;
-                case "click": Click(Find(rest)); break;
-                case "type": Type(rest); break;
-                case "choose": Choose(rest); break;
-                case "press": Engine.KeyDown(rest); Engine.KeyUp(rest); Frames(1); break;
-                case "hold": Engine.KeyDown(rest); Frames(1); break;
-                case "release": Engine.KeyUp(rest); Frames(1); break;
-                case "point": Point(rest); break;
-                case "hover": Hover(Find(rest)); break;
-                case "drag": Drag(rest); break;
-                case "link": Link(rest); break;
-                default: Console.WriteLine("unknown command: " + words[0]); break;
-            }
+            return Execute(line);
         }
         catch (Exception e)
         {
             // As Unity logs what a click's handler throws, and goes on
             Console.WriteLine(e is ArgumentException || e is FormatException ? e.Message : e.ToString());
+            return true;
+        }
+    }
+
+    public static bool Execute(string line)
+    {
+        string[] words = line.Trim().Split(' ', 2);
+        string rest = words.Length > 1 ? words[1].Trim() : "";
+        switch (words[0])
+        {
+            case "": case "#": break;
+            case "quit": return false;
+            case "wait": Frames(rest == "" ? 1 : int.Parse(rest)); break;
+            case "show": Console.Write(Show(rest)); break;
+            case "click": Click(Visible(rest)); break;
+            case "type": Type(rest); break;
+            case "choose": Choose(rest); break;
+            case "press": Engine.KeyDown(rest); Engine.KeyUp(rest); Frames(1); break;
+            case "hold": Engine.KeyDown(rest); Frames(1); break;
+            case "release": Engine.KeyUp(rest); Frames(1); break;
+            case "point": Point(rest); break;
+            case "hover": Hover(Visible(rest)); break;
+            case "drag": Drag(rest); break;
+            case "link": Link(rest); break;
+            default: throw new ArgumentException("unknown command: " + words[0]);
         }
         return true;
     }
@@ -150,6 +156,15 @@ public static class Commands
         return obj;
     }
 
+    // What a person can act on is on screen.
+    static GameObject Visible(string path)
+    {
+        GameObject obj = Find(path);
+        if (!obj.activeInHierarchy)
+            throw new ArgumentException("not on screen: " + path);
+        return obj;
+    }
+
     static string PathOf(GameObject obj)
     {
         string path = "";
@@ -178,7 +193,7 @@ public static class Commands
     static void Type(string rest)
     {
         string[] words = rest.Split(' ', 2);
-        GameObject obj = Find(words[0]);
+        GameObject obj = Visible(words[0]);
         string text = words.Length > 1 ? words[1] : "";
         EventSystem.current.SetSelectedGameObject(obj);
         if (obj.GetComponent<InputField>() is InputField field)
@@ -194,7 +209,7 @@ public static class Commands
     static void Choose(string rest)
     {
         string[] words = rest.Split(' ', 2);
-        Dropdown dropdown = Find(words[0]).GetComponent<Dropdown>() ?? throw new ArgumentException("not a dropdown: " + words[0]);
+        Dropdown dropdown = Visible(words[0]).GetComponent<Dropdown>() ?? throw new ArgumentException("not a dropdown: " + words[0]);
         string entry = words.Length > 1 ? words[1] : "";
         int index = dropdown.options.FindIndex(o => o.text == entry);
         dropdown.value = index >= 0 ? index : int.Parse(entry);
@@ -230,7 +245,7 @@ public static class Commands
     static void Drag(string rest)
     {
         Match m = Regex.Match(rest, @"^(.+) (\S+) (\S+)$");
-        GameObject obj = Find(m.Groups[1].Value);
+        GameObject obj = Visible(m.Groups[1].Value);
         float x = float.Parse(m.Groups[2].Value), y = float.Parse(m.Groups[3].Value);
         Engine.SetPointer(obj.transform.position.x, obj.transform.position.y);
         Fire(obj, EventTriggerType.BeginDrag);
@@ -244,7 +259,7 @@ public static class Commands
     static void Link(string rest)
     {
         int split = rest.LastIndexOf(' ');
-        GameObject obj = Find(rest.Substring(0, Math.Max(split, 0)));
+        GameObject obj = Visible(rest.Substring(0, Math.Max(split, 0)));
         TMP_Text text = obj.GetComponent<TMP_Text>() ?? throw new ArgumentException("not a text: " + rest);
         MatchCollection links = Regex.Matches(text.text, "<link=");
         int n = int.Parse(rest.Substring(split + 1));

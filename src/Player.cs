@@ -189,7 +189,8 @@ public class Player : MonoBehaviour
                 Attacks attack = (Attacks) ((byte)code - (byte)stat_ids.RES_START);
                 string resist_name = System.Enum.GetName(typeof(Attacks), attack).Replace("ATNR_", "");
                 resist_name = "Resist" + resist_name[0].ToString().ToUpper() + resist_name.Substring(1).ToLower();
-                typeof(PlayerStats).GetField(resist_name)?.SetValue(Global.Player.Stats, sb.GetByte());
+                byte resist = sb.GetByte();
+                typeof(PlayerStats).GetField(resist_name)?.SetValue(Global.Player.Stats, resist);
                 continue;
             }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -42,6 +44,10 @@ public abstract class ClientTest
 
     protected ClientTest()
     {
+        // A start is a new process, whose sprite tables are empty: a face asked for by an earlier
+        // test whose reply never came would otherwise wait for ever.
+        foreach (string table in new[] { "sprites_by_id", "sprites_by_name", "icons_by_name" })
+            ((IDictionary)typeof(SpriteLoader).GetField(table, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         Engine.Reset();
         SceneManager.LoadScene("MainMenu");
         Commands.Frames(2);
@@ -50,7 +56,7 @@ public abstract class ClientTest
     protected static void Run(params string[] lines)
     {
         foreach (string line in lines)
-            Assert.True(Commands.Run(line));
+            Assert.True(Commands.Execute(line));
     }
 
     protected static string Show(string path = "") => Commands.Show(path);
@@ -64,7 +70,7 @@ public abstract class ClientTest
     {
         for (int i = 0; i < 400 && !condition(); i++)
             Commands.Frames(1);
-        Assert.True(condition(), what);
+        Assert.True(condition(), what + "\n" + Show());
     }
 
     protected static bool Shows(string path, string text)
@@ -108,6 +114,7 @@ public abstract class ClientTest
         NewAccount();
         NewCharacter();
         Run("click /Canvas/CharSelect/Character1");
-        Until(() => Shows("/Canvas/InvEquip/Inventory", "sword") && Shows("/Viewport", "sprite"), "the game shows");
+        // The ground's first item is selected as it arrives, which would undo an earlier click.
+        Until(() => Shows("/Canvas/InvEquip/Inventory", "sword") && Shows("/Canvas/Below", "red apple") && Shows("/Viewport", "sprite"), "the game shows");
     }
 }

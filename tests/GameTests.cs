@@ -25,8 +25,8 @@ public class GameTests : ClientTest
         string map = Show("/Viewport");
         Assert.Contains("Tile_X8_Y8_L0: sprite floor.101 48x24", map);
         Assert.Contains("Tile_X11_Y5_L1_D: sprite", map);
-        Assert.Contains("Tile_X13_Y10_L1: sprite 48x48 at 0.72,0.74", map);
-        Assert.Contains("Tile_X14_Y10_L1: sprite 48x48 at 0.96,0.74", map);
+        Assert.Contains("Tile_X13_Y10_L1: sprite house.101 48x48 at 0.72,0.74", map);
+        Assert.Contains("Tile_X14_Y10_L1: sprite house.101 48x48 at 0.96,0.74", map);
         Assert.Matches(@"Tile_X\d+_Y\d+_L0: sprite floor.101 48x24 at \S+ color 0\.\d\d", map);
         Assert.True(Find("/Canvas/Target").activeSelf);
         Assert.Contains("text \"80%\"", Show("/Canvas/Target"));
@@ -83,7 +83,7 @@ public class GameTests : ClientTest
         EnterGame();
         Run("press d");
         Until(() => Has("/Viewport/Tile_X10_Y5_L1", "sprite") && !Has("/Viewport/Tile_X11_Y5_L1", "sprite"), "the view moves east");
-        Run("point 900 384", "press leftButton");
+        Run("wait 5", "point 900 384", "press leftButton");
         Until(() => Has("/Viewport/Tile_X9_Y6_L1", "sprite"), "a click to the right of the screen moves the view north-east");
 
         Run("click " + Inv + "gold coins", "press q", "type /Canvas/QuantitySelect/Quantity 5", "press d", "wait 30");
@@ -143,7 +143,9 @@ public class GameTests : ClientTest
         Until(() => Has("/Canvas/Container", "arrows"), "the arrows go into the bag");
         Run("click /Canvas/Below/BagAll");
         Until(() => Has("/Canvas/Container", "short sword") && !Has(Below, "item"), "the whole ground goes into the bag");
-        Run("click /Canvas/Container/Panel/short sword", "press q", "click " + Below + "short sword", "press x", "click /Canvas/Below/GetAll");
+        Run("click /Canvas/Container/Panel/short sword", "press q");
+        Until(() => Has(Below, "short sword"), "the sword is dropped from the bag");
+        Run("click " + Below + "short sword", "press x", "click /Canvas/Below/GetAll");
         Until(() => Has(Inv, "short sword") && !Has(Below, "item"), "all of the ground is picked up");
     }
 
