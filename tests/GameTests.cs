@@ -216,8 +216,10 @@ public class GameTests : ClientTest
         Assert.Contains("LeftButton/Text: text \"Hello\"", talk);
         Run("link /Canvas/Talk/Links 1");
         Until(() => Has("/Canvas/Talk/Title", "\"The Tower\""), "the side topic's reply");
-        Run("link /Canvas/Talk/BodyPanel/Body 0");
-        Until(() => Has("/Canvas/Talk/Title", "\"Welcome\""), "the link's reply");
+        Run("click /Canvas/Talk/LeftButton");
+        Until(() => Has("/Canvas/Talk/Title", "\"Welcome\""), "the button's reply");
+        Run("link /Canvas/Talk/BodyPanel/Body 1");
+        Until(() => Has("/Canvas/Talk/Title", "\"Work\""), "the link's reply");
         Run("click /Canvas/Talk/RightButton");
         Assert.False(Find("/Canvas/Talk").activeSelf);
     }

@@ -83,7 +83,6 @@ namespace UnityEngine
         }
 
         public Transform transform => rt;
-        public GameObject gameObject => this;
         public bool activeSelf => m_Active;
         public bool activeInHierarchy => m_Active && (rt.m_Parent == null || rt.m_Parent.go.activeInHierarchy);
         public void SetActive(bool value) => m_Active = value;
