@@ -49,12 +49,14 @@ public class CreateCharMenu : MonoBehaviour
     {
         this.gameObject.SetActive(true);
 
-        // Options are added in PlayerRaces order so option indices match race indices.
+        // Options are added in PlayerRaces order so option indices match race indices; those of an
+        // earlier Show are dropped first.
         races = new List<Dropdown.OptionData>();
         foreach (CreateCharMenu.PlayerRace race in PlayerRaces)
         {
             races.Add(new Dropdown.OptionData(race.Name));
         }
+        RaceList.ClearOptions();
         RaceList.AddOptions(races);
         RaceList.value = 0;
 

@@ -118,6 +118,8 @@ public class MainMenuTests : ClientTest
         Message("/Canvas/CreateChar/Message", Global.Messenger.Login.CharNameTaken);
         Run("type /Canvas/CreateChar/ReclaimPassword first", "click /Canvas/CreateChar/Create");
         Until(() => Shows("/Canvas/CharSelect", "text \"" + reclaimed + "\""), "the reclaimed character is listed");
+        Run("click /Canvas/CharSelect/NewCharacter");
+        Assert.Contains("[Human, Elf, Dwarf]\n", Show("/Canvas/CreateChar/Race"));
     }
 
     [Fact]
