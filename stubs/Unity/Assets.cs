@@ -5,14 +5,13 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
 
     public class Texture2D : Object
     {
         public int width { get; private set; }
         public int height { get; private set; }
         public FilterMode filterMode = FilterMode.Bilinear;
-        internal byte[] pixels;   // RGBA, top row first
 
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
@@ -24,7 +23,6 @@ namespace UnityEngine
                 var img = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
                 width = img.Width;
                 height = img.Height;
-                pixels = img.Data;
                 return true;
             }
             catch (Exception) { return false; }
@@ -36,22 +34,17 @@ namespace UnityEngine
         Sprite() { }
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        /// <summary>In pixels, like Unity's.</summary>
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite
         {
             texture = texture,
             rect = rect,
-            pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
             name = texture == null ? "" : texture.name,
         };
     }
 
-    public class Renderer : Component { }
-
     /// <summary>A world-space sprite (not a UI graphic: pointer raycasts ignore it).</summary>
-    public class SpriteRenderer : Renderer
+    public class SpriteRenderer : Component
     {
         public Sprite sprite;
         public Color color = Color.white;

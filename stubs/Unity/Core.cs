@@ -32,9 +32,6 @@ namespace UnityEngine
         public static implicit operator bool(Object exists) => !Dead(exists);
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => Dead(this) ? "null" : name + " (" + GetType().FullName + ")";
-
-        internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o.isDestroyed = false; o.pendingDestroy = false; return o; }
 
         /// <summary>Destroys at the end of the current frame (see Engine.Frame).</summary>
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
@@ -77,7 +74,7 @@ namespace UnityEngine
             rt.go = this;
             this.components.Add(rt);
             Engine.allObjects.Add(this);
-            ownScene = Engine.SceneForNewObject();
+            ownScene = SceneManager.SceneForNewObject();
             ownScene.roots.Add(this);
             if (components != null) foreach (var t in components) AddComponent(t);
         }
@@ -107,11 +104,6 @@ namespace UnityEngine
             foreach (var c in components) if (c is T t && !c.isDestroyed) return t;
             return default;
         }
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in components) if (type.IsInstanceOfType(c) && !c.isDestroyed) return c;
-            return null;
-        }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -119,28 +111,15 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        /// <summary>Self first, then descendants depth-first in child order; inactive objects are skipped unless asked for.</summary>
-        public T GetComponentInChildren<T>(bool includeInactive = false)
+        /// <summary>Self first, then descendants depth-first in child order; inactive objects are skipped.</summary>
+        public T GetComponentInChildren<T>()
         {
-            if (includeInactive || activeInHierarchy)
-            {
-                var own = GetComponent<T>();
-                if (own != null) return own;
-            }
+            if (!activeInHierarchy) return default;
+            var own = GetComponent<T>();
+            if (own != null) return own;
             foreach (var child in rt.children.ToArray())
             {
-                var found = child.go.GetComponentInChildren<T>(includeInactive);
-                if (found != null) return found;
-            }
-            return default;
-        }
-
-        /// <summary>Self, then each ancestor.</summary>
-        public T GetComponentInParent<T>(bool includeInactive = false)
-        {
-            for (Transform t = rt; t != null; t = t.m_Parent)
-            {
-                var found = t.go.GetComponent<T>();
+                var found = child.go.GetComponentInChildren<T>();
                 if (found != null) return found;
             }
             return default;
@@ -169,16 +148,23 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.rt;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+
+        /// <summary>Self, then each ancestor.</summary>
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = go.rt; t != null; t = t.m_Parent)
+            {
+                var found = t.go.GetComponent<T>();
+                if (found != null) return found;
+            }
+            return default;
+        }
     }
 
     public class Behaviour : Component
     {
-        public bool enabled = true;
-        public bool isActiveAndEnabled => enabled && !isDestroyed && go != null && go.activeInHierarchy;
+        public bool isActiveAndEnabled => !isDestroyed && go != null && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -187,18 +173,14 @@ namespace UnityEngine
         internal long bornFrame;   // Start waits until the frame after the one this was made in
     }
 
-    public class ScriptableObject : Object { }
-
     /// <summary>Positions are plain offsets: world position = parent's position + localPosition.</summary>
     public class Transform : Component
     {
         internal Transform m_Parent;
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition;
-        public Quaternion rotation = Quaternion.identity;
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
@@ -208,7 +190,7 @@ namespace UnityEngine
             set => localPosition = m_Parent == null ? value : value - m_Parent.position;
         }
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) => this.position = position;
         public void Translate(Vector3 translation) => position += translation;
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -265,12 +247,6 @@ namespace UnityEngine
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject ?? (original as Component)?.go;
-            if (srcGo == null)
-            {
-                var copy = original.ShallowCopy();
-                copy.name = original.name + "(Clone)";
-                return (T)copy;
-            }
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component src, Component dst)>();
             var root = CopyTree(srcGo, null, map, pairs);

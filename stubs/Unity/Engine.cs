@@ -137,8 +137,6 @@ namespace UnityEngine
             c.OnAttached();
         }
 
-        internal static SceneData SceneForNewObject() => SceneManager.SceneForNewObject();
-
         /// <summary>All objects, depth-first, scene by scene (loaded scenes, then DontDestroyOnLoad, then objects of no scene).</summary>
         internal static IEnumerable<GameObject> HierarchyOrder()
         {
@@ -246,13 +244,12 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
-        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325,
+        Tab = 9, Return = 13,
+        A = 97, B = 98, D = 100, E = 101, G = 103, H = 104, I = 105, Q = 113, S = 115, W = 119, X = 120,
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
+        F1 = 282, F2, F3, F4, F5, F6, F7, F8,
+        LeftShift = 304, LeftControl = 306,
+        Mouse0 = 323,
     }
 
     /// <summary>Legacy input: what the start pressed (Engine.KeyDown) and where it put the pointer.</summary>
@@ -271,12 +268,8 @@ namespace UnityEngine
             {
                 case "enter": return KeyCode.Return;
                 case "leftbutton": return KeyCode.Mouse0;
-                case "rightbutton": return KeyCode.Mouse1;
-                case "middlebutton": return KeyCode.Mouse2;
                 case "leftctrl": return KeyCode.LeftControl;
-                case "rightctrl": return KeyCode.RightControl;
             }
-            if (control.Length == 1 && char.IsDigit(control[0])) return KeyCode.Alpha0 + (control[0] - '0');
             if (!char.IsDigit(control[0]) && Enum.TryParse<KeyCode>(control, true, out var k) && Enum.IsDefined(k)) return k;
             return null;
         }

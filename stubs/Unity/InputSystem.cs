@@ -5,32 +5,23 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
     public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
 
     public class InputControl
     {
-        internal InputControl(string name, InputDevice device) { this.name = name; this.device = device ?? this as InputDevice; }
-        public string name { get; }
-        public InputDevice device { get; }
-        public override string ToString() => device == this ? "/" + name : "/" + device.name + "/" + name;
+        internal InputControl() { }
     }
 
     public class InputDevice : InputControl
     {
-        internal InputDevice(string name) : base(name, null) { }
+        internal InputDevice() { }
     }
 
     public class Keyboard : InputDevice
     {
-        Keyboard() : base("Keyboard") { }
+        Keyboard() { }
         public static Keyboard current { get; } = new Keyboard();
-    }
-
-    public class Mouse : InputDevice
-    {
-        Mouse() : base("Mouse") { }
-        public static Mouse current { get; } = new Mouse();
     }
 
     /// <summary>Held controls and enabled actions; Engine applies the start's key presses through here.</summary>
@@ -44,11 +35,9 @@ namespace UnityEngine.InputSystem
         static InputState()
         {
             // PC set-1 scan codes, so F1..F8 are 59..66.
-            string[] rows = { "escape 1", "1 2", "2 3", "3 4", "4 5", "5 6", "6 7", "7 8", "8 9", "9 10", "0 11", "backspace 14", "tab 15",
-                "q 16", "w 17", "e 18", "r 19", "t 20", "y 21", "u 22", "i 23", "o 24", "p 25", "enter 28", "leftCtrl 29",
-                "a 30", "s 31", "d 32", "f 33", "g 34", "h 35", "j 36", "k 37", "l 38", "leftShift 42", "z 44", "x 45", "c 46",
-                "v 47", "b 48", "n 49", "m 50", "rightShift 54", "space 57", "f1 59", "f2 60", "f3 61", "f4 62", "f5 63", "f6 64",
-                "f7 65", "f8 66", "f9 67", "f10 68", "f11 87", "f12 88", "upArrow 72", "leftArrow 75", "rightArrow 77", "downArrow 80", "delete 83" };
+            string[] rows = { "tab 15", "q 16", "w 17", "e 18", "i 23", "enter 28", "leftCtrl 29", "a 30", "s 31", "d 32", "g 34", "h 35",
+                "leftShift 42", "x 45", "b 48", "f1 59", "f2 60", "f3 61", "f4 62", "f5 63", "f6 64", "f7 65", "f8 66",
+                "upArrow 72", "leftArrow 75", "rightArrow 77", "downArrow 80" };
             foreach (var row in rows) { var p = row.Split(' '); scanCodes[p[0]] = int.Parse(p[1]); }
         }
 
@@ -57,11 +46,11 @@ namespace UnityEngine.InputSystem
         internal static InputControl Control(string name)
         {
             if (controls.TryGetValue(name, out var c)) return c;
-            if (name.EndsWith("Button", StringComparison.OrdinalIgnoreCase)) c = new ButtonControl(name, Mouse.current);
+            if (name.EndsWith("Button", StringComparison.OrdinalIgnoreCase)) c = new ButtonControl();
             else
             {
                 if (!scanCodes.TryGetValue(name, out var code)) scanCodes[name] = code = 0x100 + scanCodes.Count;
-                c = new KeyControl(name, Keyboard.current, code);
+                c = new KeyControl(code);
             }
             return controls[name] = c;
         }
@@ -110,7 +99,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionType type { get; }
-        public InputActionMap actionMap { get; internal set; }
         public InputActionPhase phase { get; internal set; } = InputActionPhase.Disabled;
         public bool enabled => phase != InputActionPhase.Disabled;
 
@@ -134,11 +122,7 @@ namespace UnityEngine.InputSystem
         static string ControlOf(string path) => path.Substring(path.LastIndexOf('/') + 1);
 
         /// <summary>A path such as "&lt;Keyboard&gt;/q" or "&lt;Mouse&gt;/leftButton".</summary>
-        public BindingSyntax AddBinding(string path)
-        {
-            direct.Add(ControlOf(path));
-            return new BindingSyntax(this);
-        }
+        public void AddBinding(string path) => direct.Add(ControlOf(path));
 
         /// <summary>"2DVector" (parts Up, Down, Left, Right); parts of other composites count as plain bindings.</summary>
         public CompositeSyntax AddCompositeBinding(string composite)
@@ -166,8 +150,6 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        bool Has2D { get { foreach (var c in composites) if (c.Is2D) return true; return false; } }
-
         Vector2 Vector()
         {
             var v = Vector2.zero;
@@ -186,20 +168,17 @@ namespace UnityEngine.InputSystem
             return v;
         }
 
-        /// <summary>Vector2 of a 2DVector composite's held parts; float 1/0 for a button (magnitude for a composite); default while disabled.</summary>
+        /// <summary>Vector2 of a 2DVector composite's held parts (zero without one); default while disabled or for another type.</summary>
         public T ReadValue<T>() where T : struct
         {
-            if (!enabled) return default;
-            if (typeof(T) == typeof(Vector2)) return (T)(object)(Has2D ? Vector() : Vector2.zero);
-            if (typeof(T) == typeof(float)) return (T)(object)(Has2D ? Vector().magnitude : AnyHeld() ? 1f : 0f);
-            if (typeof(T) == typeof(bool)) return (T)(object)AnyHeld();
-            return default;
+            if (!enabled || typeof(T) != typeof(Vector2)) return default;
+            return (T)(object)Vector();
         }
 
         void Fire(Action<CallbackContext> handlers, InputControl control)
         {
             if (handlers == null) return;
-            var ctx = new CallbackContext(this, control, phase);
+            var ctx = new CallbackContext(control, phase);
             foreach (Action<CallbackContext> h in handlers.GetInvocationList())
             {
                 try { h(ctx); }
@@ -233,7 +212,7 @@ namespace UnityEngine.InputSystem
         /// <summary>A composite Value action fires performed again when its value changes.</summary>
         void Refire(InputControl control)
         {
-            if (type == InputActionType.Button || !Has2D) return;
+            if (type == InputActionType.Button) return;
             var v = Vector();
             if (v == lastVector) return;
             lastVector = v;
@@ -242,28 +221,17 @@ namespace UnityEngine.InputSystem
 
         public struct CallbackContext
         {
-            readonly InputAction m_Action;
             readonly InputControl m_Control;
             readonly InputActionPhase m_Phase;
 
-            internal CallbackContext(InputAction action, InputControl control, InputActionPhase phase)
+            internal CallbackContext(InputControl control, InputActionPhase phase)
             {
-                m_Action = action; m_Control = control; m_Phase = phase;
+                m_Control = control; m_Phase = phase;
             }
 
-            public InputAction action => m_Action;
             public InputControl control => m_Control;
-            public InputActionPhase phase => m_Phase;
-            public bool started => m_Phase == InputActionPhase.Started;
             public bool performed => m_Phase == InputActionPhase.Performed;
             public bool canceled => m_Phase == InputActionPhase.Canceled;
-            public T ReadValue<T>() where T : struct => m_Action == null ? default : m_Action.ReadValue<T>();
-        }
-
-        public struct BindingSyntax
-        {
-            readonly InputAction action;
-            internal BindingSyntax(InputAction action) { this.action = action; }
         }
 
         public struct CompositeSyntax
@@ -287,12 +255,10 @@ namespace UnityEngine.InputSystem
         public InputActionMap(string name = null) { this.name = name; }
 
         public string name { get; }
-        public InputActionAsset asset { get; internal set; }
-        public IReadOnlyList<InputAction> actions => m_Actions;
 
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null)
         {
-            var a = new InputAction(name, type, binding) { actionMap = this };
+            var a = new InputAction(name, type, binding);
             m_Actions.Add(a);
             return a;
         }
@@ -308,33 +274,22 @@ namespace UnityEngine.InputSystem
         public void Disable() { foreach (var a in m_Actions) a.Disable(); }
     }
 
-    public class InputActionAsset : ScriptableObject
+    public class InputActionAsset : Object
     {
         readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
 
-        public IReadOnlyList<InputActionMap> actionMaps => m_Maps;
-
         public InputActionMap AddActionMap(string name)
         {
-            var map = new InputActionMap(name) { asset = this };
+            var map = new InputActionMap(name);
             m_Maps.Add(map);
             return map;
         }
 
-        public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
-        {
-            var m = m_Maps.Find(x => string.Equals(x.name, nameOrId, StringComparison.OrdinalIgnoreCase));
-            if (m == null && throwIfNotFound) throw new ArgumentException("No action map '" + nameOrId + "'");
-            return m;
-        }
-
-        /// <summary>"Action" (first match over the maps) or "Map/Action"; null when absent.</summary>
+        /// <summary>The first match over the maps; null when absent.</summary>
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
         {
             InputAction found = null;
-            int slash = actionNameOrId.IndexOf('/');
-            if (slash >= 0) found = FindActionMap(actionNameOrId.Substring(0, slash))?.FindAction(actionNameOrId.Substring(slash + 1));
-            else foreach (var m in m_Maps) if ((found = m.FindAction(actionNameOrId)) != null) break;
+            foreach (var m in m_Maps) if ((found = m.FindAction(actionNameOrId)) != null) break;
             if (found == null && throwIfNotFound) throw new ArgumentException("No action '" + actionNameOrId + "' in asset");
             return found;
         }
@@ -348,13 +303,7 @@ namespace UnityEngine.InputSystem
     {
         public InputActionAsset actions;
         public bool neverAutoSwitchControlSchemes;
-        public string currentControlScheme { get; private set; }
-
-        public bool SwitchCurrentControlScheme(string controlScheme, params InputDevice[] devices)
-        {
-            currentControlScheme = controlScheme;
-            return true;
-        }
+        public bool SwitchCurrentControlScheme(string controlScheme, params InputDevice[] devices) => true;
 
         void Start() { if (actions != null) actions.Enable(); }
         void OnDestroy() { if (actions != null) actions.Disable(); }
@@ -365,12 +314,12 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl : InputControl
     {
-        internal ButtonControl(string name, InputDevice device) : base(name, device) { }
+        internal ButtonControl() { }
     }
 
     public class KeyControl : ButtonControl
     {
-        internal KeyControl(string name, InputDevice device, int scanCode) : base(name, device) { this.scanCode = scanCode; }
+        internal KeyControl(int scanCode) { this.scanCode = scanCode; }
         /// <summary>The PC scan code: F1 is 59 ... F8 is 66.</summary>
         public int scanCode { get; }
     }

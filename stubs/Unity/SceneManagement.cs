@@ -7,11 +7,7 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine
 {
     /// <summary>Every operation here completes at once.</summary>
-    public class AsyncOperation
-    {
-        public bool isDone => true;
-        public float progress => 1f;
-    }
+    public class AsyncOperation { }
 }
 
 namespace UnityEngine.SceneManagement
@@ -25,29 +21,25 @@ namespace UnityEngine.SceneManagement
 
     public enum LoadSceneMode { Single, Additive }
 
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         internal readonly SceneData data;
         internal Scene(SceneData data) { this.data = data; }
 
-        public string name => data?.name;
-        public bool isLoaded => data != null && data.loaded;
         public bool IsValid() => data != null && data.loaded;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(g => !g.isDestroyed).ToArray();
 
         public static bool operator ==(Scene a, Scene b) => ReferenceEquals(a.data, b.data);
         public static bool operator !=(Scene a, Scene b) => !ReferenceEquals(a.data, b.data);
-        public bool Equals(Scene other) => ReferenceEquals(data, other.data);
-        public override bool Equals(object obj) => obj is Scene s && Equals(s);
+        public override bool Equals(object obj) => obj is Scene s && ReferenceEquals(data, s.data);
         public override int GetHashCode() => data == null ? 0 : RuntimeHelpers.GetHashCode(data);
-        public override string ToString() => name ?? "(invalid scene)";
     }
 
     public static class SceneManager
     {
         static readonly List<SceneData> loaded = new List<SceneData>();
         static SceneData active, ddol, building;
-        static SceneData orphan = new SceneData { name = "" };   // objects made while no scene exists
+        static SceneData orphan = new SceneData();   // objects made while no scene exists
 
         internal static SceneData SceneForNewObject() => building ?? active ?? orphan;
 
@@ -80,9 +72,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>A loaded scene of that name, else an invalid Scene.</summary>
         public static Scene GetSceneByName(string name)
         {
-            var s = loaded.FirstOrDefault(d => d.name == name);
-            if (s == null && ddol != null && ddol.name == name) s = ddol;
-            return new Scene(s);
+            return new Scene(loaded.FirstOrDefault(d => d.name == name));
         }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
@@ -147,7 +137,7 @@ namespace UnityEngine.SceneManagement
                 Debug.Log("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
                 return;
             }
-            if (ddol == null) ddol = new SceneData { name = "DontDestroyOnLoad", loaded = true };
+            if (ddol == null) ddol = new SceneData { loaded = true };
             MoveRoot(go, ddol);
         }
 
@@ -155,7 +145,7 @@ namespace UnityEngine.SceneManagement
         {
             loaded.Clear();
             active = ddol = building = null;
-            orphan = new SceneData { name = "" };
+            orphan = new SceneData();
         }
     }
 }

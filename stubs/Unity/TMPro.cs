@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_Text : MaskableGraphic
+    public class TMP_Text : Graphic
     {
         [SerializeField] string m_text = "";
         public string text { get => m_text; set => m_text = value; }
@@ -23,10 +23,8 @@ namespace TMPro
     public class TMP_TextInfo
     {
         static readonly Regex link = new Regex("<link=(?:\"([^\"]*)\"|'([^']*)'|([^>]*))>(.*?)</link>", RegexOptions.Singleline);
-        static readonly Regex tag = new Regex("<[^>]*>");
 
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
-        public int linkCount;
 
         /// <summary>Each &lt;link="id"&gt;…&lt;/link&gt; in order, with the '\n'-separated line it starts on.</summary>
         internal static TMP_TextInfo Parse(string text)
@@ -39,21 +37,19 @@ namespace TMPro
                 string id = m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value;
                 int line = 0;
                 for (int i = 0; i < m.Index; i++) if (text[i] == '\n') line++;
-                links.Add(new TMP_LinkInfo(id, tag.Replace(m.Groups[4].Value, ""), line));
+                links.Add(new TMP_LinkInfo(id, line));
             }
             info.linkInfo = links.ToArray();
-            info.linkCount = links.Count;
             return info;
         }
     }
 
     public struct TMP_LinkInfo
     {
-        readonly string id, linkText;
+        readonly string id;
         internal readonly int line;
-        internal TMP_LinkInfo(string id, string linkText, int line) { this.id = id; this.linkText = linkText; this.line = line; }
+        internal TMP_LinkInfo(string id, int line) { this.id = id; this.line = line; }
         public string GetLinkID() => id;
-        public string GetLinkText() => linkText;
     }
 
     public static class TMP_TextUtilities
