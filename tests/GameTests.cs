@@ -30,6 +30,13 @@ public class GameTests : ClientTest
         Assert.Matches(@"Tile_X\d+_Y\d+_L0: sprite floor.101 48x24 at \S+ color 0\.\d\d", map);
         Assert.True(Find("/Canvas/Target").activeSelf);
         Assert.Contains("text \"80%\"", Show("/Canvas/Target"));
+
+        // Twenty steps east the view's origin lies in the eastern map: the map cache shifts, and the
+        // floor seen eight cells west now shows in fog.
+        for (int step = 0; step < 20; step++)
+            Run("press d", "wait 6");
+        Until(() => Has("/Viewport/Tile_X0_Y8_L0", "color 0.00 0.") && Has("/Viewport/Tile_X0_Y8_L0", "0.80"), "the view crosses into the other map");
+        Assert.Contains("sprite floor.101", Show("/Viewport/Tile_X8_Y8_L0"));
     }
 
     [Fact]

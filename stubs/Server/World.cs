@@ -15,6 +15,7 @@ internal class Item
 internal class Session
 {
     const int TreeX = 15, TreeY = 9, HouseX = 17, HouseY = 14, OrcX = 19, OrcY = 10;
+    const int Sight = 7;          // farther cells are sent hidden: the client shows what it saw there in fog
     static readonly int[] DX = { 0, 0, 1, 1, 1, 0, -1, -1, -1 }, DY = { 0, -1, -1, 0, 1, 1, 1, 0, -1 };
 
     readonly GameServer srv;
@@ -97,7 +98,7 @@ internal class Session
     {
         int l = cx << 11 | cy << 6, flags = 0, l1 = 0, l3 = 0, mpart = 0;
         bool room = Room(wx, wy);
-        if (!room && !Wall(wx, wy)) { p.US(l); return; }
+        if ((!room && !Wall(wx, wy)) || Math.Max(Math.Abs(wx - x), Math.Abs(wy - y)) > Sight) { p.US(l); return; }
         if (!room) l1 = srv.Face("wall.101");
         else if (wx == TreeX && wy == TreeY) l1 = srv.Face("tree.d.101");
         else if (House(wx, wy)) { l1 = srv.Face("house.101"); flags |= 4; mpart = 0x20 + wx - HouseX; }
