@@ -84,23 +84,23 @@ public class Equipment: MonoBehaviour
     {
         switch (item.IType)
         {
-            case Item.TYPE_AMULET:           return AmuletSlot;
-            case Item.TYPE_ARMOUR:           return ArmourSlot;
-            case Item.TYPE_GIRDLE:             return BeltSlot;
-            case Item.TYPE_CLOAK:            return CloakSlot;
-            case Item.TYPE_RING:             return LRingSlot;
-            case Item.TYPE_WEAPON:           return WeaponSlot;
-            case Item.TYPE_HELMET:             return HelmetSlot;
-            case Item.TYPE_SHIELD:           return ShieldSlot;
-            case Item.TYPE_LIGHT_APPLY:            return LanternSlot;
-            case Item.TYPE_GLOVES:         return GauntletSlot;
-            case Item.TYPE_BRACERS:           return BracerSlot;
+            case Item.TYPE_AMULET:          return AmuletSlot;
+            case Item.TYPE_ARMOUR:          return ArmourSlot;
+            case Item.TYPE_GIRDLE:          return BeltSlot;
+            case Item.TYPE_CLOAK:           return CloakSlot;
+            case Item.TYPE_RING:            return LRingSlot;
+            case Item.TYPE_WEAPON:          return WeaponSlot;
+            case Item.TYPE_HELMET:          return HelmetSlot;
+            case Item.TYPE_SHIELD:          return ShieldSlot;
+            case Item.TYPE_LIGHT_APPLY:     return LanternSlot;
+            case Item.TYPE_GLOVES:          return GauntletSlot;
+            case Item.TYPE_BRACERS:         return BracerSlot;
             case Item.TYPE_BOW:
-            case Item.TYPE_THROWN_OBJ:  return RangedWeaponSlot;
-            case Item.TYPE_LEGS:         return PantsSlot;
-            case Item.TYPE_BOOTS:            return BootsSlot;
-            case Item.TYPE_ARROW:            return RangedAmmoSlot;
-            case Item.TYPE_SHOULDER:         return ShoulderSlot;
+            case Item.TYPE_THROWN_OBJ:      return RangedWeaponSlot;
+            case Item.TYPE_LEGS:            return PantsSlot;
+            case Item.TYPE_BOOTS:           return BootsSlot;
+            case Item.TYPE_ARROW:           return RangedAmmoSlot;
+            case Item.TYPE_SHOULDER:        return ShoulderSlot;
         }
 
         return null;
