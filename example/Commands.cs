@@ -14,7 +14,7 @@ using UnityEngine.UI;
 public static class Commands
 {
     // Real time a frame takes, so that the server's replies arrive as the frames pass.
-    public static int FrameMilliseconds = 10;
+    const int FrameMilliseconds = 10;
 
     public static void Frames(int count)
     {
