@@ -42,7 +42,9 @@ public abstract class ClientTest
 {
     static int accounts;
 
-    protected ClientTest()
+    protected ClientTest() => Restart();
+
+    protected static void Restart()
     {
         // A start is a new process, whose sprite tables are empty: a face asked for by an earlier
         // test whose reply never came would otherwise wait for ever.

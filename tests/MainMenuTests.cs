@@ -7,13 +7,6 @@ using Xunit;
 // Jobs 1 to 7: the main menu, against the server stand-in.
 public class MainMenuTests : ClientTest
 {
-    static void Restart()
-    {
-        Engine.Reset();
-        SceneManager.LoadScene("MainMenu");
-        Commands.Frames(2);
-    }
-
     static void Message(string path, string expected) =>
         Until(() => Get<TMPro.TMP_Text>(path).text == expected, path + " shows: " + expected);
 
