@@ -227,6 +227,8 @@ public class GameTests : ClientTest
         Until(() => Has("/Canvas/Talk/Title", "\"Welcome\""), "the button's reply");
         Run("link /Canvas/Talk/BodyPanel/Body 1");
         Until(() => Has("/Canvas/Talk/Title", "\"Work\""), "the link's reply");
+        Run("type /Canvas/Talk/Input tower", "press enter");
+        Until(() => Has("/Canvas/Talk/Title", "\"The Tower\""), "the typed topic's reply");
         Run("click /Canvas/Talk/RightButton");
         Assert.False(Find("/Canvas/Talk").activeSelf);
     }

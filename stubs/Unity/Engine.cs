@@ -215,6 +215,7 @@ namespace UnityEngine
                 {
                     if (key.HasValue) Input.downThisFrame.Add(key.Value);
                     if (key == KeyCode.Mouse0) ClearSelectionIfNothingHit();
+                    if (key == KeyCode.Return) SubmitSelectedField();
                     InputState.Press(control);
                 }
                 else InputState.Release(control);
@@ -231,6 +232,18 @@ namespace UnityEngine
                 var hits = new List<RaycastResult>();
                 es.RaycastAll(new PointerEventData(es) { position = Input.mousePosition }, hits);
                 if (hits.Count == 0) es.SetSelectedGameObject(null);
+            }
+            catch (Exception e) { LogException(e); }
+        }
+
+        /// <summary>What a selected TMP_InputField does on Enter: its onSubmit gets its text.</summary>
+        static void SubmitSelectedField()
+        {
+            try
+            {
+                var selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
+                var field = selected == null ? null : selected.GetComponent<TMPro.TMP_InputField>();
+                if (field != null) field.onSubmit.Invoke(field.text);
             }
             catch (Exception e) { LogException(e); }
         }

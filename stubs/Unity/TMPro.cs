@@ -1,4 +1,4 @@
-// Stand-in for Unity (engine stand-in, see README.md): TextMeshPro (TMP_Text with link info, TMP_InputField, TMP_TextUtilities.FindIntersectingLink).
+// Stand-in for Unity (engine stand-in, see README.md): TextMeshPro (TMP_Text with link info, TMP_InputField with onSubmit, TMP_TextUtilities.FindIntersectingLink).
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -17,7 +17,11 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
+        [System.Serializable] public class SubmitEvent : UnityEngine.Events.UnityEvent<string> { }
+
         public string text = "";
+        /// <summary>Invoked with the text when Enter is pressed while this field is the selected object.</summary>
+        public SubmitEvent onSubmit = new SubmitEvent();
     }
 
     public class TMP_TextInfo
