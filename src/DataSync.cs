@@ -23,70 +23,70 @@ public class DataSync
 
     public static void ParseSetupCmd(byte[] data)
     {
-        // Each status is the text after its key, such as "bpf", up to the first whitespace, less
-        // its last word character. A key that is absent gives an empty string, and that is handled
-        // like any status other than "OK".
+        // Each status is the word after its key, such as "bpf". A key that is absent gives an
+        // empty string, and that is handled like any status other than "OK".
         string setup_string = Encoding.ASCII.GetString(data);
-        var bpf_status = Regex.Match(setup_string, @"bpf (\S+)\w").Groups[1].Value;
-        var amf_status = Regex.Match(setup_string, @"amf (\S+)\w").Groups[1].Value;
-        var stf_status = Regex.Match(setup_string, @"stf (\S+)\w").Groups[1].Value;
-        var spf_status = Regex.Match(setup_string, @"spf (\S+)\w").Groups[1].Value;
+        var bpf_status = Regex.Match(setup_string, @"bpf (\w+)").Groups[1].Value;
+        var amf_status = Regex.Match(setup_string, @"amf (\w+)").Groups[1].Value;
+        var stf_status = Regex.Match(setup_string, @"stf (\w+)").Groups[1].Value;
+        var spf_status = Regex.Match(setup_string, @"spf (\w+)").Groups[1].Value;
 
         var file = new FileResult<string>();
+        SpriteLoader.ClearSpriteDefs();
 
         /* Check local files, request new from server if checksum fails */
         if (bpf_status == "OK") {
-            // Setting file to null right before LoadFile means the null check below always passes,
-            // so each "OK" branch always requests the file and returns.
-            file = null;
+            // Each local file is read into a fresh result; one that can't be read is asked for.
+            file = new FileResult<string>();
             Directories.LoadFile(Directories.BmapsPath, file);
             if (file == null || file.Data == null) { 
                 Debug.Log("Could not load bmaps definitions!");
                 request_file(ServerDataFiles.BMAPS);
-                return;
             }
+            else
+                SpriteLoader.SyncSprites();
         }
         else
             DataSync.request_file(ServerDataFiles.BMAPS);
 
         if (stf_status == "OK") {
-            file = null;
+            file = new FileResult<string>();
             Directories.LoadFile(Directories.ClientSettingsPath, file);
             if (file == null || file.Data == null) {
                 Debug.Log("Could not load client settings!");
                 request_file(ServerDataFiles.SETTINGS);
-                return;
             }
+            else
+                read_client_settings(file.Data);
 
         }
         else
             request_file(ServerDataFiles.SETTINGS);
 
         if (amf_status == "OK") {
-            file = null;
+            file = new FileResult<string>();
             Directories.LoadFile(Directories.AnimsPath, file);
             if (file == null || file.Data == null) {
                 Debug.Log("Could not load anim definitions!");
                 request_file(ServerDataFiles.ANIMS);
-                return;
             }
         }
         else
             request_file(ServerDataFiles.ANIMS);
 
         if (spf_status == "OK") {
-            file = null;
+            file = new FileResult<string>();
             Directories.LoadFile(Directories.SpellsPath, file);
             if (file == null || file.Data == null) {
                 Debug.Log("Could not load spell definitions!");
                 request_file(ServerDataFiles.SPELLS);
-                return;
             }
+            else
+                SpellList.LoadSpells(file.Data);
         }
         else
             request_file(ServerDataFiles.SPELLS);
 
-        SpriteLoader.ClearSpriteDefs();
         Global.MainMenu.ServerSelectMenu.Hide();
         Global.MainMenu.LoginMenu.Show();
     }

@@ -25,7 +25,7 @@ public static class Directories
         using (UnityWebRequest req = UnityWebRequest.Get(path))
         {
             req.SendWebRequest();
-            while(!req.downloadHandler.isDone);
+            while(!req.isDone);
             if(req.result == UnityWebRequest.Result.Success)
             {
                 text.Populate(req.downloadHandler.text);
@@ -56,7 +56,7 @@ public static class Directories
         using (UnityWebRequest req = UnityWebRequest.Get(path))
         {
             req.SendWebRequest();
-            while(!req.downloadHandler.isDone);
+            while(!req.isDone);
             if(req.result == UnityWebRequest.Result.Success)
             {
                 data.Populate(req.downloadHandler.data);

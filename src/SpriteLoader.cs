@@ -24,7 +24,7 @@ public class SpriteLoader {
 		// load facepack
 		UnityWebRequest face_load = UnityWebRequestAssetBundle.GetAssetBundle(Directories.Facepack);
 		face_load.SendWebRequest();
-		while(!face_load.downloadHandler.isDone);
+		while(!face_load.isDone);
 		if (face_load.result == UnityWebRequest.Result.Success)
 			bundle = DownloadHandlerAssetBundle.GetContent(face_load);
 		else 
@@ -35,7 +35,7 @@ public class SpriteLoader {
 		db_request.downloadHandler = new DownloadHandlerBuffer();
 		db_request.SendWebRequest();
 
-		while(!db_request.downloadHandler.isDone);
+		while(!db_request.isDone);
 
 		// A bundled database overwrites the writable copy on every start, discarding stored
 		// hashes.

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -53,6 +54,19 @@ public class MainMenuTests : ClientTest
         Assert.Equal("Elves are quick and wise, fond of old songs and the deep woods.", CreateCharMenu.PlayerRaces[1].Desc);
         Assert.Equal("elf_f.101", CreateCharMenu.PlayerRaces[1].Sprites[1].Name);
         Assert.False(Find("/Canvas/ServerSelect").activeSelf);
+
+        // A server that finds the client's files current answers OK: the client reads its own
+        // files, and asks only for the one it lacks.
+        string settings = File.ReadAllText(Directories.ClientSettingsPath).Replace("char Elf", "char Gnome");
+        File.WriteAllText(Directories.ClientSettingsPath, settings);
+        File.Delete(Directories.AnimsPath);
+        Global.MainMenu.LoginMenu.Hide();
+        DataSync.ParseSetupCmd(Encoding.ASCII.GetBytes("sn 1 bpf OK stf OK amf OK spf OK\0"));
+        Assert.Equal("Gnome", CreateCharMenu.PlayerRaces[1].Name);
+        Assert.NotNull(SpriteLoader.GetSprite(1));
+        Assert.True(Find("/Canvas/Login").activeSelf);
+        Until(() => File.Exists(Directories.AnimsPath), "the missing file arrives");
+        Assert.Equal(settings, File.ReadAllText(Directories.ClientSettingsPath));
     }
 
     [Fact]
