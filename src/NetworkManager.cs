@@ -127,14 +127,16 @@ public class NetworkManager : MonoBehaviour
     }
 
     void Update(){
-        for(int i=0; i<callbacks_queue.Count; i++){
-            NetworkCallback func = CallbacksSC[(int)callbacks_queue[i].cmd];
-            if(func != null){
-                func.Invoke(callbacks_queue[i].data);
-                callbacks_queue.RemoveAt(i);
-                i--;
+        // The read thread adds to the queue, so both hold its lock
+        lock(callbacks_queue)
+            for(int i=0; i<callbacks_queue.Count; i++){
+                NetworkCallback func = CallbacksSC[(int)callbacks_queue[i].cmd];
+                if(func != null){
+                    func.Invoke(callbacks_queue[i].data);
+                    callbacks_queue.RemoveAt(i);
+                    i--;
+                }
             }
-        }
     }
 
     void BeginRead()
@@ -162,7 +164,7 @@ public class NetworkManager : MonoBehaviour
             {
                 cmd = (CommandsSC)(bytes & 0x7f);
                 byte[] intbytes = new byte[4];
-                ns.Read(intbytes, 0, 4);
+                fill_buffer(ref intbytes, 4);
                 len = BitConverter.ToInt32(intbytes, 0);
                 if(len < 0)
                     throw new InvalidDataException("Negative command length: " + len);
@@ -178,7 +180,7 @@ public class NetworkManager : MonoBehaviour
             {
                 cmd = (CommandsSC)bytes;
                 byte[] intbytes = new byte[2];
-                ns.Read(intbytes, 0, 2);
+                fill_buffer(ref intbytes, 2);
                 len = BitConverter.ToUInt16(intbytes, 0);
                 input = new byte[len];
                 fill_buffer(ref input, len);
@@ -189,10 +191,11 @@ public class NetworkManager : MonoBehaviour
                 if(cmd >= CommandsSC.NROF)
                     Debug.Log("Got bad cmd from server: " + cmd.ToString());
                 else
-                    callbacks_queue.Add(new incoming_command{
-                        cmd = cmd,
-                        data = input
-                    });
+                    lock(callbacks_queue)
+                        callbacks_queue.Add(new incoming_command{
+                            cmd = cmd,
+                            data = input
+                        });
             }
             BeginRead(); //One we're done, do the next
         } catch(System.Exception e){
@@ -207,9 +210,11 @@ public class NetworkManager : MonoBehaviour
         int total_bytes=0;
         while(total_bytes < len)
         {
-            if(ns.DataAvailable)
-                total_bytes += ns.Read(buf, total_bytes, len-total_bytes);
-            Thread.Sleep(10);
+            // Read waits for data, and gives 0 once the server has closed the connection
+            int read = ns.Read(buf, total_bytes, len-total_bytes);
+            if(read == 0)
+                throw new EndOfStreamException("The server closed the connection");
+            total_bytes += read;
         }
     }
 
@@ -222,14 +227,12 @@ public class NetworkManager : MonoBehaviour
         {
             while(total_bytes < len)
             {
-                if(ns.DataAvailable)
-                {
-                    int read = ns.Read(chunk, 0, (left_to_read > MTU ? MTU : left_to_read));
-                    buf.Write(chunk, 0, read);
-                    total_bytes += read;
-                    left_to_read = len - total_bytes;
-                }
-                Thread.Sleep(10);
+                int read = ns.Read(chunk, 0, (left_to_read > MTU ? MTU : left_to_read));
+                if(read == 0)
+                    throw new EndOfStreamException("The server closed the connection");
+                buf.Write(chunk, 0, read);
+                total_bytes += read;
+                left_to_read = len - total_bytes;
             }
             return buf.ToArray();
         }
@@ -248,6 +251,7 @@ public class NetworkManager : MonoBehaviour
     {
         try{
             byte[] data = (byte[]) result.AsyncState;
+            ns.EndWrite(result);
         } catch (Exception e){
             Debug.Log(e.ToString());
         }

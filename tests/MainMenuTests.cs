@@ -1,5 +1,8 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -67,6 +70,32 @@ public class MainMenuTests : ClientTest
         Assert.True(Find("/Canvas/Login").activeSelf);
         Until(() => File.Exists(Directories.AnimsPath), "the missing file arrives");
         Assert.Equal(settings, File.ReadAllText(Directories.ClientSettingsPath));
+    }
+
+    [Fact]
+    public void AReplyWhoseLengthArrivesInPiecesIsReadWhole()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        NetworkManager network = NetworkManager.Create("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+        byte[] got = null;
+        network.AddCallback(NetworkManager.CommandsSC.DRAWINFO, data => got = data);
+        Commands.Frames(1);
+        using (TcpClient server = listener.AcceptTcpClient())
+        {
+            // DRAWINFO with 300 bytes: the length's two bytes come in two segments.
+            byte[] rest = new byte[301];
+            rest[0] = 1;
+            foreach (byte[] part in new[] { new byte[] { 1 }, new byte[] { 44 }, rest })
+            {
+                server.GetStream().Write(part);
+                Thread.Sleep(100);
+            }
+            Until(() => got != null, "the reply arrives");
+        }
+        Assert.Equal(300, got.Length);
+        network.Disconnect();
+        listener.Stop();
     }
 
     [Fact]
