@@ -299,12 +299,10 @@ public class Item : MonoBehaviour
             if (results.Count == 1)  // Only moving item
             {
                 Drop(Nrof);
-                return;
             }
         }
 
-        // Also reached after Drop is skipped. The item stays in its list until the server reports
-        // a change.
+        // Reached after a drop too: the item stays in its list until the server reports a change.
         transform.SetParent(orig_parent);
     }
 

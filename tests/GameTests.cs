@@ -164,6 +164,8 @@ public class GameTests : ClientTest
         Assert.True(Has(Inv, "iron helmet"));
         Run("drag " + Inv + "iron helmet 512 384");
         Until(() => Has(Below, "iron helmet"), "the helmet is dropped");
+        Run("drag " + Below + "red apple 512 384", "wait 20");
+        Assert.True(Has(Below, "red apple"), "an item the server leaves where it is goes back to its list");
         Run("hover " + Inv + "gold coins");
         Assert.Contains("text \"gold coins\"", Show("/Canvas/Tooltip(Clone)"));
     }
