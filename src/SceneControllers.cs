@@ -218,9 +218,9 @@ public class SENTInce
 
     private static bool parse_rhsb(SENTInce s, string input)
     {
-        // Unlike the constructor's default, an r-side tag without t shows "Hello".
-        string text = "Hello",
-               code = "hello";
+        // As in the constructor's default, an r-side tag without t shows "Goodbye".
+        string text = "Goodbye",
+               code = "goodbye";
 
         foreach (var a in get_attributes(input))
         {

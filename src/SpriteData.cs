@@ -45,15 +45,15 @@ public class SpriteData {
 	public void SetSprite(Sprite sp) {
 		sprite = sp;
 
-		// Only exact Image or SpriteRenderer types are filled in; subclasses and other callers are
-		// dropped silently.
+		// Only exact Image or SpriteRenderer types are filled in; subclasses, other callers and a
+		// null caller are dropped silently.
 		foreach (System.Object o in await_load) {
-			if (o.GetType() == typeof(Image)) {
+			if (o?.GetType() == typeof(Image)) {
 				Image img = (Image)o;
 				if (img != null) img.sprite = sp;
 			}
 
-			else if (o.GetType() == typeof(SpriteRenderer)) {
+			else if (o?.GetType() == typeof(SpriteRenderer)) {
 				SpriteRenderer sr = (SpriteRenderer)o;
 				if (sr != null) sr.sprite = sp;
 			}

@@ -17,8 +17,19 @@ public class RuleTests
         Assert.Equal(new[] { "<link=\"go\">Go on</link>", "<link=\"plain text\">Plain Text</link>" }, s.Links);
         Assert.Equal(("Hello", "hello"), s.LHSButton.ToValueTuple());
         Assert.Equal(("Leave", "bye"), s.RHSButton.ToValueTuple());
+        Assert.Equal(("Goodbye", "leave"), new SENTInce("<d c=\"leave\">").RHSButton.ToValueTuple());
 
         Assert.False(new SENTInce("<m t=\"Hi\" b=\"x\"><l c=\"no text\">").Valid);
+    }
+
+    [Fact]
+    public void AFaceArrivingMarksItsSpriteThoughACallerWaitedWithNothing()
+    {
+        // The quick bar waits with its slot's sprite, which is null while the slot is empty.
+        var face = new SpriteData { Name = "tree.d.101", Status = SpriteData.SpriteStatus.WAIT_SERVER };
+        Assert.Null(face.AwaitSprite(null));
+        face.SetSprite(null);
+        Assert.True(face.CheckFlag(SpriteData.FLAG_DOUBLE));
     }
 
     [Fact]
