@@ -69,6 +69,7 @@ public class CreateAccountMenu : MonoBehaviour
         if (status != LoginStatus.OK)
         {
             Debug.Log("Response from server: " + status.ToString());
+            Global.Messenger.Notify(status == LoginStatus.EXISTS ? Global.Messenger.Login.AccountNameTaken : Global.Messenger.Login.AccountNameInvalid);
             return;
         }
 
