@@ -131,6 +131,10 @@ public class Inventory : MonoBehaviour, IEnumerable
                         selected = true;
                         new_selections.Add(i);
                     }
+
+                    // A click on the last selected item is a range of one
+                    if (selected && item == last_selected)
+                        break;
                 }
                 else {
                     if (i == last_selected || i == item) {

@@ -33,8 +33,10 @@ public class SpellList : MonoBehaviour
                 if (line == 6)
                 {
                     Spell spell = new Spell(line_buf);
-                    // A name loaded again, as on the next connection, replaces the old spell.
-                    spells[spell.Name] = spell;
+                    // A name loaded again, as on the next connection, replaces the old spell; a
+                    // record whose name could not be read is skipped.
+                    if (spell.Name != null)
+                        spells[spell.Name] = spell;
                     line = 0;
                 }
             }

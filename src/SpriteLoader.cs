@@ -29,6 +29,7 @@ public class SpriteLoader {
 			bundle = DownloadHandlerAssetBundle.GetContent(face_load);
 		else 
 			Debug.Log("Failed to get facepack");
+		face_load.Dispose();
 
 		// copy streaming asset DB to mutable location if it exists
 		UnityWebRequest db_request = new UnityWebRequest(Path.Combine(Application.streamingAssetsPath, "sqlite.db"));
@@ -37,10 +38,10 @@ public class SpriteLoader {
 
 		while(!db_request.isDone);
 
-		// A bundled database overwrites the writable copy on every start, discarding stored
-		// hashes.
-		if (db_request.result == UnityWebRequest.Result.Success)
+		// The bundled database is copied only once, so the hashes stored since are kept.
+		if (db_request.result == UnityWebRequest.Result.Success && !File.Exists(Directories.DBPath))
 			File.WriteAllBytes(Directories.DBPath, db_request.downloadHandler.data);
+		db_request.Dispose();
 
 		db_conn = new SQLiteConnection(Directories.DBPath, SQLiteOpenFlags.ReadWrite, false);
 
