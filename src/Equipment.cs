@@ -145,7 +145,7 @@ public class Equipment: MonoBehaviour
         // is moved onto the slot's position.
         item_copy.transform.SetParent(slot.transform, false);
         item_copy.transform.SetPositionAndRotation(slot.position, Quaternion.identity);
-        item_copy.GetComponent<Item>().Sprite = item.GetComponent<Item>().Sprite;
+        item_copy.GetComponent<Item>().Sprite = item.Sprite;
 
         // Get rid of handlers on holder copy
         for (int i = 0; i < item_copy.transform.childCount; ++i)

@@ -183,10 +183,10 @@ public class Player : MonoBehaviour
             }
             // Example: code 134 gives 134-130 = 4, ATNR_FIRE, which becomes the field name
             // "ResistFire". A code with no matching field still consumes its byte.
-            if ((int)code >= (int)stat_ids.RES_START && (int)code <= (int)stat_ids.RES_END)
+            if (code >= stat_ids.RES_START && code <= stat_ids.RES_END)
             {
                 // Attacks
-                Attacks attack = (Attacks) ((byte)code - (byte)stat_ids.RES_START);
+                Attacks attack = (Attacks) (code - stat_ids.RES_START);
                 string resist_name = System.Enum.GetName(typeof(Attacks), attack).Replace("ATNR_", "");
                 resist_name = "Resist" + resist_name[0].ToString().ToUpper() + resist_name.Substring(1).ToLower();
                 byte resist = sb.GetByte();
@@ -501,7 +501,7 @@ public class Player : MonoBehaviour
             else
             {
                 // A new item is created from the target list's prefab and keyed by its server tag.
-                Item instance = Instantiate(inv.ItemPrefab).GetComponent<Item>() as Item;
+                Item instance = Instantiate(inv.ItemPrefab).GetComponent<Item>();
                 instance.Name = name;
                 instance.Sprite = SpriteLoader.GetSprite(face);
                 instance.Nrof = nrof;

@@ -30,7 +30,7 @@ public class SpriteRendererDX {
 	}
 
 	public void ShowDouble() {
-		Double.sprite = Base.GetComponent<SpriteRenderer>().sprite;
+		Double.sprite = Base.sprite;
 		UpdateDoublePosition();
 	}
 

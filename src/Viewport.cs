@@ -16,7 +16,7 @@ public class Viewport : MonoBehaviour
     MapCache the_map;
 
     MapCell this[int x, int y]{ get=> the_map[this.x+x, this.y+y]; }
-    public static float PxToUnit(int px) => (float) (px/(float)PIXELS_PER_UNIT);
+    public static float PxToUnit(int px) => px/(float)PIXELS_PER_UNIT;
 
     void Start()
     {
@@ -129,7 +129,7 @@ public class Viewport : MonoBehaviour
         if (the_map == null)
             return;
 
-        this[x, y].Darkness = (float)(darkness/255f);
+        this[x, y].Darkness = darkness/255f;
     }
 
     public void HideCell(byte x, byte y) =>
