@@ -47,7 +47,7 @@ public class DataSync
                 SpriteLoader.SyncSprites();
         }
         else
-            DataSync.request_file(ServerDataFiles.BMAPS);
+            request_file(ServerDataFiles.BMAPS);
 
         if (stf_status == "OK") {
             file = new FileResult<string>();

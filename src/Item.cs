@@ -269,7 +269,6 @@ public class Item : MonoBehaviour
 
     public void BeginDragEvent(BaseEventData ev)
     {
-        PointerEventData data = (PointerEventData) ev;
         // The parent is saved so EndDragEvent can put the item back when it is released over other
         // UI.
         orig_parent = transform.parent;
@@ -281,7 +280,6 @@ public class Item : MonoBehaviour
 
     public void DragEvent(BaseEventData ev)
     {
-        PointerEventData data = (PointerEventData) ev;
         transform.SetPositionAndRotation(Input.mousePosition, Quaternion.identity);
     }
 

@@ -250,7 +250,6 @@ public class NetworkManager : MonoBehaviour
     void FinishWrite(IAsyncResult result)
     {
         try{
-            byte[] data = (byte[]) result.AsyncState;
             ns.EndWrite(result);
         } catch (Exception e){
             Debug.Log(e.ToString());

@@ -31,6 +31,5 @@ public class SceneSwitcher : MonoBehaviour
     public static void LoadMenuScene()
     {
         SceneManager.LoadScene("MainMenu", LoadSceneMode.Additive);
-        Scene menus = SceneManager.GetSceneByName("MainMenu");
     }
 }

@@ -56,7 +56,7 @@ public class SpellList : MonoBehaviour
     {
         var b = new SockBuf(data);
         var flag = b.GetByte();
-        int total_spells = b.GetShort();
+        b.GetShort(); // total spells
 
         foreach (string spell in b.GetString().Split('/'))
         {

@@ -250,13 +250,10 @@ public class SpriteLoader {
 	}
 
 	public static Sprite LoadFromFile(string path) {
-		byte[] bytes;
-
 		FileResult<byte[]> fr = new FileResult<byte[]>();
 		Directories.LoadBinary(path, fr);
-		bytes = fr.Data;
 
-		return LoadFromBytes(bytes);
+		return LoadFromBytes(fr.Data);
 	}
 
 	public static Sprite LoadFromBytes(byte[] bytes) {
