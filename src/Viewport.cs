@@ -20,7 +20,7 @@ public class Viewport : MonoBehaviour
 
     void Start()
     {
-        renderers = new SpriteRendererDX[VIEWPORT_W, VIEWPORT_H, 4];
+        renderers = new SpriteRendererDX[VIEWPORT_W, VIEWPORT_H, MapCell.NUM_LAYERS];
         GameObject go;
         float x, y;
         int sorder = 2312;
@@ -92,7 +92,7 @@ public class Viewport : MonoBehaviour
     {
         for (int i=0; i<VIEWPORT_H; i++)
         for (int j=0; j<VIEWPORT_W; j++)
-        for (byte k=0; k<4; k++)
+        for (byte k=0; k<MapCell.NUM_LAYERS; k++)
             update_mapcell(i, j, k);
     }
 
@@ -145,25 +145,25 @@ public class Viewport : MonoBehaviour
     {
         for (sbyte i=0; i<(xpos-x); i++)
         for (sbyte j=0; j<VIEWPORT_H; j++)
-        for (byte k=0; k<4; k++)
+        for (byte k=0; k<MapCell.NUM_LAYERS; k++)
             if (this[i, j].IsMob(k))
                 SetSprite((byte)i, (byte)j, k, 0);
 
         for (sbyte i=(VIEWPORT_W-1); i>VIEWPORT_W+(xpos-x)-1; i--)
         for (sbyte j=0; j<VIEWPORT_H; j++)
-        for (byte k=0; k<4; k++)
+        for (byte k=0; k<MapCell.NUM_LAYERS; k++)
             if (this[i, j].IsMob(k))
                 SetSprite((byte)i, (byte)j, k, 0);
 
         for (sbyte i=0; i<(ypos-y); i++)
         for (sbyte j=0; j<VIEWPORT_W; j++)
-        for (byte k=0; k<4; k++)
+        for (byte k=0; k<MapCell.NUM_LAYERS; k++)
             if (this[j, i].IsMob(k))
                 SetSprite((byte)j, (byte)i, k, 0);
 
         for (sbyte i=(VIEWPORT_H-1); i>VIEWPORT_H+(ypos-y)-1; i--)
         for (sbyte j=0; j<VIEWPORT_W; j++)
-        for (byte k=0; k<4; k++)
+        for (byte k=0; k<MapCell.NUM_LAYERS; k++)
             if (this[j, i].IsMob(k))
                 SetSprite((byte)j, (byte)i, k, 0);
     }
