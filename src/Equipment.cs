@@ -14,7 +14,7 @@ public class Equipment: MonoBehaviour
         ARMOUR,         // about-body
         RANGEDWEAPON,   // bow/crossbow
         RANGEDAMMO,     // arrows/bolts
-        PANTS,          // shoes
+        PANTS,          // legs
 
         BELT,           // waist
         BOOTS,          // feet

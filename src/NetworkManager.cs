@@ -141,8 +141,8 @@ public class NetworkManager : MonoBehaviour
 
     void BeginRead()
     {
-        byte[] intBuffer = new byte[1];
-        ns.BeginRead(intBuffer, 0, intBuffer.Length, FinishRead, intBuffer);
+        byte[] cmd_buffer = new byte[1];
+        ns.BeginRead(cmd_buffer, 0, cmd_buffer.Length, FinishRead, cmd_buffer);
     }
 
     void FinishRead(IAsyncResult result)
@@ -158,14 +158,14 @@ public class NetworkManager : MonoBehaviour
             byte[] input = new byte[0];
             if(ns.EndRead(result) == 0)
                 throw new EndOfStreamException("The server closed the connection");
-            int bytes = ((byte[])result.AsyncState)[0];
+            int cmd_byte = ((byte[])result.AsyncState)[0];
 
-            if((bytes & 0x80) == 0x80)
+            if((cmd_byte & 0x80) == 0x80)
             {
-                cmd = (CommandsSC)(bytes & 0x7f);
-                byte[] intbytes = new byte[4];
-                fill_buffer(ref intbytes, 4);
-                len = BitConverter.ToInt32(intbytes, 0);
+                cmd = (CommandsSC)(cmd_byte & 0x7f);
+                byte[] len_bytes = new byte[4];
+                fill_buffer(ref len_bytes, 4);
+                len = BitConverter.ToInt32(len_bytes, 0);
                 if(len < 0)
                     throw new InvalidDataException("Negative command length: " + len);
                 if(len > MTU)
@@ -178,10 +178,10 @@ public class NetworkManager : MonoBehaviour
             }
             else
             {
-                cmd = (CommandsSC)bytes;
-                byte[] intbytes = new byte[2];
-                fill_buffer(ref intbytes, 2);
-                len = BitConverter.ToUInt16(intbytes, 0);
+                cmd = (CommandsSC)cmd_byte;
+                byte[] len_bytes = new byte[2];
+                fill_buffer(ref len_bytes, 2);
+                len = BitConverter.ToUInt16(len_bytes, 0);
                 input = new byte[len];
                 fill_buffer(ref input, len);
             }

@@ -5,12 +5,12 @@ public class SceneSwitcher : MonoBehaviour
 {
     void Start()
     {
-        Scene o = SceneManager.GetActiveScene();
-        if(o == gameObject.scene) //This script is part of the first scene to load, so this is all we need.
+        Scene active_scene = SceneManager.GetActiveScene();
+        if(active_scene == gameObject.scene) //This script is part of the first scene to load, so this is all we need.
             return;
 
         SceneManager.SetActiveScene(gameObject.scene);
-        SceneManager.UnloadSceneAsync(o); //No callback, but this should work nicely.
+        SceneManager.UnloadSceneAsync(active_scene); //No callback, but this should work nicely.
         Destroy(this);
     }
 

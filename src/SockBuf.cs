@@ -91,8 +91,8 @@ public class SockBuf
         buf.AddRange(bytes);
     }
 
-    public void AddByte(byte bytes){
-        buf.Add(bytes);
+    public void AddByte(byte data){
+        buf.Add(data);
     }
 
     public void AddInt(int data)
